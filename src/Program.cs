@@ -1,0 +1,27 @@
+using System;
+using System.Windows;
+
+
+namespace IxviRix
+{
+#if WINDOWS || LINUX
+    /// <summary>
+    /// The main class.
+    /// </summary>
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main(string[] args)
+        {
+            using (Game1 game = new Game1())
+            {
+                game.Run();
+                
+            }
+        }
+    }
+#endif
+}
