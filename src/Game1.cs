@@ -1121,7 +1121,7 @@ namespace IxviRix
                         }
                     }
 
-                    for (int i = 0; i <= ball2DList.Count - 1; i++)
+                    for (int i = 0; i <= ball2DList.Count - 1 && Node.Ball.State == (int)BallStateList.BULLET; i++)
                     {
                         // The check compares hash codes to skip the bullet itself, so it depends
                         // on Scene2DNode keeping the default hash per object.
@@ -1131,9 +1131,9 @@ namespace IxviRix
                             {
 
                                 float distance = Vector2.Distance(ball2DList[i].Position, Node.Position);
-                                // A hit is a centre distance within one ball width. After
-                                // sticking, the loop goes on, but the ball is FIXED now, so the
-                                // bullet check above is skipped on later frames.
+                                // A hit is a centre distance within one ball width. Sticking
+                                // makes the ball FIXED, which ends the loop, so a shot that lands
+                                // beside another ball is not scored twice.
                                 if (distance <= Node.texture.Width)
                                 {
                                     Node.Ball.State = (int)BallStateList.FIXED;

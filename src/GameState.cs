@@ -41,9 +41,10 @@ namespace IxviRix
         public int LauncherTimeLapse;//variable to check if Autolauncher is on..
         public int NumberOfLaunch; //Limit of launch by levels
         /// <summary>
-        /// Pixel offset added to the grid position on Y; each cell is BallWidth (128) pixels wide.
+        /// Pixel offset added to the grid position on Y; each cell is BallWidth pixels wide, read
+        /// from the ball texture's width when the content loads.
         /// </summary>
-        public int OffSetLevelY = 211;//Offset for grid location
+        public int OffSetLevelY = 0;//Offset for grid location
         public int BallWidth = 128;//Width/Height of the Balls
         public bool BallFallingSuccess = true;//boolean value used to provoc falling of balls
         public List<int> SameColorList;

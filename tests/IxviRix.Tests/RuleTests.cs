@@ -1,0 +1,70 @@
+using System.Linq;
+using IxviRix;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace IxviRix.Tests
+{
+    public class RuleTests
+    {
+        const int Red = 0, Purple = 3;
+
+        [Fact]
+        public void BallsSnapToTheNearestSlotOnFullAndShiftedRowsBelowTheGridOffset()
+        {
+            using var game = new GameDriver();
+            Assert.Equal(new Vector2(465, 85), game.Game.GetClosestGridPosition(new Vector2(472, 95)));
+            Assert.Equal(new Vector2(490, 135), game.Game.GetClosestGridPosition(new Vector2(483, 128)));
+
+            game.State.OffSetLevelY = 50;
+            Assert.Equal(new Vector2(465, 135), game.Game.GetClosestGridPosition(new Vector2(472, 145)));
+        }
+
+        [Fact]
+        public void AGroupIsFoundThroughSameColourNeighboursAndTwoDoNotPop()
+        {
+            using var game = new GameDriver();
+            game.Play();
+            game.Game.AnalyzeGrid(game.At(465, 85));
+            var group = new[] { (465, 85), (515, 85), (490, 135), (540, 135) }.Select(p => game.At(p.Item1, p.Item2).Ball.UID);
+            Assert.Equal(group.OrderBy(u => u), game.State.SameColorList.OrderBy(u => u));
+
+            var first = game.Shoot(Purple);
+            var second = game.Shoot(Purple);
+            Assert.Equal(new Vector2(640, 335), second.Position);
+            Assert.True(first.Active && second.Active);
+            Assert.Equal(0, game.State.Score);
+        }
+
+        [Fact]
+        public void OnlyAClusterThatNeverReachesTheTopRowIsFalling()
+        {
+            using var game = new GameDriver();
+            game.Play();
+            game.Game.AnalyzeIfFalling(game.At(490, 235));
+            Assert.False(game.State.BallFallingSuccess);
+
+            game.Place(Red, 465, 485);
+            game.State.NeedFallList.Clear();
+            game.State.BallFallingSuccess = true;
+            game.Game.AnalyzeIfFalling(game.At(465, 485));
+            Assert.True(game.State.BallFallingSuccess);
+        }
+
+        [Fact]
+        public void AShotThatSticksBesideAnotherBallIsScoredOnce()
+        {
+            using var game = new GameDriver();
+            game.Play();
+            game.Place(Purple, 665, 285);
+            game.Place(Purple, 715, 285);
+            game.Loaded();
+            game.Frames(2, Keys.Left);
+            game.Shoot(Purple);
+
+            Assert.Equal(30, game.State.Score);
+            Assert.Equal(3, game.Balls.Count(b => b.ObjectType == (int)Game1.SpriteType.EXPLOSION));
+        }
+    }
+}
