@@ -106,7 +106,7 @@ namespace IxviRix
             Level2[1, 5] = "GREEN";
             Level2[1, 6] = "BLUE";
             Level2[1, 7] = "NULL";
-            Level2[2, 0] = "Yellow";
+            Level2[2, 0] = "YELLOW";
             Level2[2, 1] = "NULL";
             Level2[2, 2] = "NULL";
             Level2[2, 3] = "NULL";
