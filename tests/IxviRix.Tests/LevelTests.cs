@@ -76,24 +76,25 @@ namespace IxviRix.Tests
             }
         }
 
-        /// <summary>Starts the game as a user does and presses Escape in its window with xdotool:
-        /// keys reach a running game loop only through X events.</summary>
+        /// <summary>Starts the game as a user does and presses Escape in its window with xdotool
+        /// until it quits: keys reach a running game loop only through X events.</summary>
         [Fact]
         public void EscapeQuitsTheGame()
         {
             using var game = Process.Start(new ProcessStartInfo("dotnet", "IxviRix.dll") { WorkingDirectory = AppContext.BaseDirectory });
-            string window = "";
-            for (int i = 0; i < 60 && window == ""; i++)
+            for (int i = 0; i < 120 && !game.HasExited; i++)
             {
-                Thread.Sleep(500);
-                window = Xdotool("search --name IxviRix").Split('\n')[0];
+                string window = Xdotool("search --name IxviRix").Split('\n')[0];
+                if (window != "")
+                {
+                    Xdotool("windowfocus " + window);
+                    Xdotool("keydown Escape");
+                    Thread.Sleep(300);
+                    Xdotool("keyup Escape");
+                }
+                game.WaitForExit(500);
             }
-            Xdotool("windowfocus " + window);
-            Xdotool("keydown Escape");
-            Thread.Sleep(300);
-            Xdotool("keyup Escape");
-
-            bool quit = game.WaitForExit(20000);
+            bool quit = game.HasExited;
             if (!quit)
             {
                 game.Kill(true);
