@@ -24,12 +24,15 @@ namespace IxviRix.Tests
         static readonly MethodInfo DrawGame = typeof(Game1).GetMethod("Draw", Hidden);
         static readonly TimeSpan Frame = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
 
+        /// <summary>Colour codes of Ball.BallColor.</summary>
+        public const int Red = 0, Purple = 3, Yellow = 4;
+
         public readonly Game1 Game;
         GameTime time = new GameTime();
 
-        public GameDriver(int seed = 1)
+        public GameDriver()
         {
-            Game1.randNums = new Random(seed);
+            Game1.randNums = new Random(1);
             Game = new Game1();
             Game.RunOneFrame();
         }

@@ -12,8 +12,6 @@ namespace IxviRix.Tests
 {
     public class LevelTests
     {
-        const int Yellow = 4;
-
         /// <summary>Pops every fixed ball through the game's DeleteBalls, then runs the frame
         /// that removes them.</summary>
         static void ClearTable(GameDriver game)
@@ -33,7 +31,7 @@ namespace IxviRix.Tests
 
             Assert.Equal((int)Game1.LevelList.LEVEL2, game.State.Level);
             Assert.Equal(21, game.BallsIn(Game1.BallStateList.FIXED).Count);
-            Assert.Equal(Yellow, game.At(465, 185).Ball.BallColor);
+            Assert.Equal(GameDriver.Yellow, game.At(465, 185).Ball.BallColor);
 
             ClearTable(game);
             Assert.Equal((int)Game1.StateList.WIN, game.State.State);
@@ -48,7 +46,7 @@ namespace IxviRix.Tests
             using var game = new GameDriver();
             game.Play();
             game.Shoot();
-            game.Place(0, 615, 585);
+            game.Place(GameDriver.Red, 615, 585);
             game.State.NumberOfLaunch = 7;
             game.Shoot();
             Assert.Equal((int)Game1.StateList.GAMEOVER, game.State.State);

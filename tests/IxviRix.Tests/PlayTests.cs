@@ -9,7 +9,7 @@ namespace IxviRix.Tests
 {
     public class PlayTests
     {
-        const int Red = 0, Purple = 3;
+        const int Red = GameDriver.Red, Purple = GameDriver.Purple;
         const int Bullet = (int)Game1.BallStateList.BULLET, Fixed = (int)Game1.BallStateList.FIXED;
 
         [Fact]

@@ -8,7 +8,7 @@ namespace IxviRix.Tests
 {
     public class RuleTests
     {
-        const int Red = 0, Purple = 3;
+        const int Red = GameDriver.Red, Purple = GameDriver.Purple;
 
         [Fact]
         public void BallsSnapToTheNearestSlotOnFullAndShiftedRowsBelowTheGridOffset()
