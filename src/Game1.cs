@@ -523,7 +523,9 @@ namespace IxviRix
         /// <summary>
         /// Rebuilds the same staggered 12-row grid as PopulateLevel, moved down by OffSetLevelY,
         /// and snaps a ball to the nearest slot. This must stay in step with the layout in
-        /// PopulateLevel, or snapped balls will not line up with the placed ones.
+        /// PopulateLevel, or snapped balls will not line up with the placed ones. A slot that a
+        /// FIXED ball holds is skipped: balls sit exactly on slot positions, so comparing positions
+        /// tells which slots are held.
         /// </summary>
         public Vector2 GetClosestGridPosition(Vector2 ballposition)
         {
@@ -568,7 +570,7 @@ namespace IxviRix
 
             foreach (Vector2 b in Grid)
             {
-                if (Vector2.Distance(b, ballposition) < closestdistance)
+                if (Vector2.Distance(b, ballposition) < closestdistance && !ball2DList.Exists(n => n.Ball.State == (int)BallStateList.FIXED && n.Position == b))
                 {
                     closestdistance = Vector2.Distance(b, ballposition);
                     closestposition = b;

@@ -11,11 +11,13 @@ namespace IxviRix.Tests
         const int Red = GameDriver.Red, Purple = GameDriver.Purple;
 
         [Fact]
-        public void BallsSnapToTheNearestSlotOnFullAndShiftedRowsBelowTheGridOffset()
+        public void BallsSnapToTheNearestFreeSlotOnFullAndShiftedRowsBelowTheGridOffset()
         {
             using var game = new GameDriver();
-            Assert.Equal(new Vector2(465, 85), game.Game.GetClosestGridPosition(new Vector2(472, 95)));
-            Assert.Equal(new Vector2(490, 135), game.Game.GetClosestGridPosition(new Vector2(483, 128)));
+            Assert.Equal(new Vector2(465, 285), game.Game.GetClosestGridPosition(new Vector2(472, 295)));
+            Assert.Equal(new Vector2(490, 335), game.Game.GetClosestGridPosition(new Vector2(483, 328)));
+            // Level 1 holds (640, 235): a shot seen first at y 259.55, as after a 33 ms frame, takes the free slot below.
+            Assert.Equal(new Vector2(615, 285), game.Game.GetClosestGridPosition(new Vector2(640, 259.55f)));
 
             game.State.OffSetLevelY = 50;
             Assert.Equal(new Vector2(465, 135), game.Game.GetClosestGridPosition(new Vector2(472, 145)));
