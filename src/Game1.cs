@@ -700,8 +700,8 @@ namespace IxviRix
 
                 gameState.BallFallingSuccess = true;
 
-                // A neighbour already set falling by an earlier cluster is not searched again. The
-                // list still holds its UID from the previous pass, so it is counted once more.
+                // A neighbour already set falling by an earlier cluster is not searched again, so
+                // it adds nothing more to the bonus.
                 if (ball.Ball.State != (int)BallStateList.FALLING)
                 {
                     AnalyzeIfFalling(ball);
@@ -720,20 +720,16 @@ namespace IxviRix
                 }
             }
 
-            // Only the last neighbour's result gates the payout, so CountBonus from earlier
-            // clusters is paid only if the last cluster also fell.
-            if (gameState.BallFallingSuccess)
+            // CountBonus holds only clusters that fell, whichever neighbour came last.
+            if (CountBonus != 0)
             {
-                if (CountBonus != 0)
-                {
-                    // bonusBall is the last ball set falling; the bonus text appears at its
-                    // position.
-                    int ScoreFalling = (int)Math.Pow(2, CountBonus) * 10;
+                // bonusBall is the last ball set falling; the bonus text appears at its
+                // position.
+                int ScoreFalling = (int)Math.Pow(2, CountBonus) * 10;
 
-                    textNodeList.Add(new TextNode("+" + ScoreFalling.ToString(), Content.Load<SpriteFont>("bonuspoints"), new Vector2(bonusBall.Position.X - 25, bonusBall.Position.Y - 25),new Color(255,255,255,255),(int)TextType.POINTS));
+                textNodeList.Add(new TextNode("+" + ScoreFalling.ToString(), Content.Load<SpriteFont>("bonuspoints"), new Vector2(bonusBall.Position.X - 25, bonusBall.Position.Y - 25),new Color(255,255,255,255),(int)TextType.POINTS));
 
-                    gameState.Score += ScoreFalling;
-                }
+                gameState.Score += ScoreFalling;
             }
         }
 

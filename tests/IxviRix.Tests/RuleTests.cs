@@ -40,7 +40,7 @@ namespace IxviRix.Tests
         }
 
         [Fact]
-        public void OnlyAClusterThatNeverReachesTheTopRowIsFalling()
+        public void OnlyAClusterThatNeverReachesTheTopRowIsFallingAndEachFallenOneCountsForTheBonus()
         {
             using var game = new GameDriver();
             game.Play();
@@ -52,6 +52,12 @@ namespace IxviRix.Tests
             game.State.BallFallingSuccess = true;
             game.Game.AnalyzeIfFalling(game.At(465, 485));
             Assert.True(game.State.BallFallingSuccess);
+
+            // The freed ball's bonus is paid even when the neighbour looked at last still hangs.
+            game.State.NeighbourList.AddRange(new[] { game.At(465, 485).Ball.UID, game.At(490, 235).Ball.UID });
+            game.Game.DetectFallingBalls();
+            Assert.Equal((int)Game1.BallStateList.FALLING, game.At(465, 485).Ball.State);
+            Assert.Equal(20, game.State.Score);
         }
 
         [Fact]
