@@ -69,8 +69,10 @@ namespace IxviRix.Tests
             game.Place(Purple, 715, 285);
             game.Loaded();
             game.Frames(2, Keys.Left);
-            game.Shoot(Purple);
+            var shot = game.Shoot(Purple);
 
+            // Worked out again, the stuck shot would move to the next free slot.
+            Assert.Equal(new Vector2(615, 285), shot.Position);
             Assert.Equal(30, game.State.Score);
             Assert.Equal(3, game.Balls.Count(b => b.ObjectType == (int)Game1.SpriteType.EXPLOSION));
         }
