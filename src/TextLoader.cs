@@ -21,7 +21,7 @@ namespace IxviRix
         /// </summary>
         public string GetText(string textID)
         {
-            XmlTextReader reader = new XmlTextReader("media/languages.xml");
+            using XmlTextReader reader = new XmlTextReader("media/languages.xml");
             // With no resolver set, external DTDs or entities are never fetched while reading.
             reader.XmlResolver = null;
             XmlDocument XmlDoc = new XmlDocument(); //Create an XML document object 
